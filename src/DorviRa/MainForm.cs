@@ -497,7 +497,7 @@ namespace DorviRa {
                         // Output names follow year_quarter_depth.nc in the export folder. Picking
                         // the same quarter and series again overwrites or collides with the
                         // earlier file of that name.
-                        String filePath = exportFolderPath.Text + "\\" + d.Year + "_" + d.Q + "_depth.nc";
+                        String filePath = Path.Combine(exportFolderPath.Text, d.Year + "_" + d.Q + "_depth.nc");
                         Int32 ncid, status;
                         NetCDF.nc_create(filePath, NetCDF.cmode.NC_NOWRITE, out ncid);
                         NetCDF.writeVariable(ncid, "depth", tsMinusDEM.getMapArray(), tsMinusDEM.getDates()[0]);
@@ -523,7 +523,7 @@ namespace DorviRa {
                         lastDay = ts.getMap(dsdDates[dsdDates.Count - 1]);
 
                         if (dates.Contains(d)) {
-                            String filePath = exportFolderPath.Text + "\\" + d.Year + "_" + d.Q + "_dsd.nc";
+                            String filePath = Path.Combine(exportFolderPath.Text, d.Year + "_" + d.Q + "_dsd.nc");
                             Int32 ncid, status;
                             NetCDF.nc_create(filePath, NetCDF.cmode.NC_NOWRITE, out ncid);
                             NetCDF.writeVariable(ncid, "days_since_dry", ts.getMapArray(), ts.getDates()[0]);
