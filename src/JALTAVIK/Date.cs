@@ -58,10 +58,10 @@ namespace JALTAVIK {
 
         public static Date NOT_A_DATE { get { return _NOT_A_DATE; } }
         public override string ToString() {
-            // Quarter dates fall to the day branch and print their month and day fields, which the
-            // quarter constructor never sets.
             if (dateType == DateType.YearMonth) {
                 return pad(Year, 4) + "_" + pad(Month, 2);
+            } else if (dateType == DateType.YearQuarter) {
+                return pad(Year, 4) + "_" + Q;
             } else {
                 return pad(Year, 4) + "_" + pad(Month, 2) + "_" + pad(Day, 2);
             }
@@ -70,6 +70,8 @@ namespace JALTAVIK {
         public string ToStringSpreadsheet() {
             if (dateType == DateType.YearMonth) {
                 return pad(Year, 4) + "/" + pad(Month, 2);
+            } else if (dateType == DateType.YearQuarter) {
+                return pad(Year, 4) + "/" + Q;
             } else {
                 return pad(Year, 4) + "/" + pad(Month, 2) + "/" + pad(Day, 2);
             }
@@ -173,7 +175,8 @@ namespace JALTAVIK {
         }
 
         /// <summary>
-        /// Quarter dates are not handled separately and go through the day logic.
+        /// Returns a new Date of the same kind one step earlier, rolling back the month, quarter or
+        /// year as needed.
         /// </summary>
         public Date previous() {
             int newYear;
@@ -188,6 +191,11 @@ namespace JALTAVIK {
                     newYear = Year;
                 }
                 return new Date(newYear, newMonth);
+            } else if (dateType == DateType.YearQuarter) {
+                if (Q == Quarter.q1) {
+                    return new Date(Year - 1, Quarter.q4);
+                }
+                return new Date(Year, Q - 1);
             }
 
             // (month + 10) % 12 + 1 gives the prior month with wraparound: month 3 gives 2 and

@@ -65,8 +65,16 @@ namespace JALTAVIK
             NetCDF.cmode mode = NetCDF.cmode.NC_NOWRITE;
             int netCdfId;
             NetCDF.nc_open(netCdfFile, mode, out netCdfId);
-            float[,] map = NetCDF.readVariable2D(netCdfId, variableName);
-            this.mapInfo = NetCDF.getMapInfo(netCdfId);
+            float[,] map;
+            try
+            {
+                map = NetCDF.readVariable2D(netCdfId, variableName);
+                this.mapInfo = NetCDF.getMapInfo(netCdfId);
+            }
+            finally
+            {
+                NetCDF.nc_close(netCdfId);
+            }
             // A single NetCDF variable carries no date, so this map is rejected by
             // TimeSeries.addMap.
             this.date = Date.NOT_A_DATE;
@@ -118,6 +126,12 @@ namespace JALTAVIK
 
             try
             {
+                // A malformed header or a short, missing or unparsable row throws, so the file is
+                // not taken as a grid.
+                if (this.mapInfo == null)
+                {
+                    throw new Exception("Unable to construct GeoMap from ASCII file: " + fileName);
+                }
                 for (int i = 0; i < nrows; i++)
                 {
                     string[] lineArray = file.ReadLine().Split(delim, StringSplitOptions.RemoveEmptyEntries);
@@ -125,10 +139,7 @@ namespace JALTAVIK
                     for (int j = 0; j < ncols; j++)
                     {
                         float value = float.Parse(lineArray[j]);
-                        // The no-data test compares the truncated value, so any value in the range
-                        // noData to noData+1 (or noData-1 to noData when negative) also becomes
-                        // NaN.
-                        if ((int)value == noData)
+                        if (value == noData)
                         {
                             map[j, i] = float.NaN;
                         }
@@ -139,9 +150,10 @@ namespace JALTAVIK
                     }
                 }
             }
-            catch
-            { }
-            file.Close();
+            finally
+            {
+                file.Close();
+            }
             
             this.map = new Compressed2dArray(map);
 
@@ -170,8 +182,8 @@ namespace JALTAVIK
             {
                 for (int j = 0; j < cols; j++)
                 {
-                    // The margin of 2 keeps the no-data value below the truncated data, so the
-                    // reader's truncating test does not turn real values into NaN.
+                    // The margin of 2 keeps the no-data value below the truncated data, so it
+                    // never equals a real value.
                     if (!double.IsNaN(GetValue(j, i)) && (int)GetValue(j, i) - 1 <= noDataValue)
                     {
                         noDataValue = (int)GetValue(j, i) - 2;
@@ -321,8 +333,7 @@ namespace JALTAVIK
                 ncols = 0;
                 nrows = 0;
                 noData = 0;
-                // Any malformed header returns null with zero sizes; readASCIIFile then goes on
-                // with an empty grid and a null MapInfo.
+                // Any malformed header returns null with zero sizes; readASCIIFile then throws.
                 return null;
             }
             return info;

@@ -60,14 +60,12 @@ namespace JALTAVIK
         }
 
         /// <summary>
-        /// uses the default Object.GetHashCode() method
+        /// combines the corners and cell size that Equals compares
         /// </summary>
         /// <returns></returns>
         public override int GetHashCode()
         {
-            // Equal instances can hash differently here, so MapInfo does not work as a key in
-            // hash-based collections.
-            return base.GetHashCode();
+            return Xcorner.GetHashCode() ^ Ycorner.GetHashCode() ^ CellSize.GetHashCode();
         }
     }
 }

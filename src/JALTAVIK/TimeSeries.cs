@@ -14,7 +14,7 @@ namespace JALTAVIK
 
         /// <summary>
         /// Shared by every days-since-dry TimeSeries built in this process, so a seeded series
-        /// keeps the dry flags left by the series built before it.
+        /// keeps the dry flags left by the series built before it on a grid of the same size.
         /// </summary>
         private static bool[,] dryDayEncountered = null;
 
@@ -117,9 +117,18 @@ namespace JALTAVIK
             NetCDF.cmode mode = NetCDF.cmode.NC_NOWRITE;
             int netCdfId;
             NetCDF.nc_open(netCdfFile, mode, out netCdfId);
-            float[,,] array3d = NetCDF.readVariable3D(netCdfId, variableName);
-            this.mapInfo = NetCDF.getMapInfo(netCdfId);
-            List<Date> dates = NetCDF.getDates(netCdfId);
+            float[,,] array3d;
+            List<Date> dates;
+            try
+            {
+                array3d = NetCDF.readVariable3D(netCdfId, variableName);
+                this.mapInfo = NetCDF.getMapInfo(netCdfId);
+                dates = NetCDF.getDates(netCdfId);
+            }
+            finally
+            {
+                NetCDF.nc_close(netCdfId);
+            }
             this.maps = new List<GeoMap>();
             // The third dimension of the array is time; dates[i] must line up with slice i.
             int numMaps = array3d.GetLength(2);
@@ -194,7 +203,8 @@ namespace JALTAVIK
             //been encountered yet, so dryDayEncountered needs to be initialized
             //empty to start with.  Otherwise, it will carry overthe dryDayEncountereds
             //from the last TimeSeries in which it was used, which is incorrect usually
-            if (TimeSeries.dryDayEncountered == null || daysSinceDrySeed == null)
+            if (TimeSeries.dryDayEncountered == null || daysSinceDrySeed == null
+                || TimeSeries.dryDayEncountered.GetLength(0) != NCols || TimeSeries.dryDayEncountered.GetLength(1) != NRows)
             {
                 TimeSeries.dryDayEncountered = new bool[NCols, NRows];
                

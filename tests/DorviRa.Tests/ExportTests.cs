@@ -39,17 +39,27 @@ namespace DorviRa.Tests
             }
         }
 
+        /// <summary>netCDF hands out the lowest free id, so it changes while a file is left open.</summary>
+        private static int FreeNcid(string path)
+        {
+            int ncid;
+            NetCDF.nc_open(path, NetCDF.cmode.NC_NOWRITE, out ncid);
+            NetCDF.nc_close(ncid);
+            return ncid;
+        }
+
         private static void Export(string seriesName, Func<TimeSeries, GeoMap, TimeSeries> series, string suffix, Func<int, int, int, float> expected)
         {
             string folder = Grids.NewFolder();
             string export = Directory.CreateDirectory(Path.Combine(folder, "export")).FullName;
-            Grids.Dem(folder, "dem.nc", "1, 2, 3, 4");
+            string demFile = Grids.Dem(folder, "dem.nc", "1, 2, 3, 4");
             for (int q = 1; q <= 2; q++)
             {
                 string values = string.Join(", ", Enumerable.Range(0, DAYS * 4).Select(i => StageAt(q, i / 4, i % 4)));
                 Grids.Stage(folder, "2008_q" + q + ".nc", q == 1 ? "2008-01-01" : "2008-04-01", string.Join(", ", Enumerable.Range(0, DAYS)), values);
             }
 
+            int freeNcid = FreeNcid(demFile);
             using (MainForm form = new MainForm())
             using (Progress p = new Progress(false))
             {
@@ -66,6 +76,8 @@ namespace DorviRa.Tests
                     Assert.Equal(0, NetCDF.nc_close(ncid));
                 }
             }
+            // The DEM and stage files read for the export are closed again.
+            Assert.Equal(freeNcid, FreeNcid(demFile));
 
             for (int q = 1; q <= 2; q++)
             {
