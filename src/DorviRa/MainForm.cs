@@ -647,7 +647,7 @@ namespace DorviRa {
             controlPanel.Left = left;
             controlPanel.Width = width;
             // overall DEM and stage directory controls
-            netCdfPathLabel.Height = Convert.ToInt32(MainForm.LABEL_HEIGHT);
+            netCdfPathLabel.Height = MainForm.LABEL_HEIGHT;
             netCdfPathLabel.Left = 0;
             netCdfPathLabel.Top = 0;
 
@@ -656,33 +656,33 @@ namespace DorviRa {
 
             netCdfPath.Left = 0;
             netCdfPath.Top = netCdfPathBrowse.Top;
-            netCdfPath.Width = netCdfPathBrowse.Left - netCdfPath.Left - Convert.ToInt32(MainForm.CONTROL_GAP_H);
+            netCdfPath.Width = netCdfPathBrowse.Left - netCdfPath.Left - MainForm.CONTROL_GAP_H;
 
             //exportPath lables
-            exportPathLable.Height = Convert.ToInt32(MainForm.LABEL_HEIGHT);
+            exportPathLable.Height = MainForm.LABEL_HEIGHT;
             exportPathLable.Left = 0;
-            exportPathLable.Top = netCdfPathBrowse.Bottom + 5;
+            exportPathLable.Top = netCdfPathBrowse.Bottom + CONTROL_GAP_V_MEDIUM;
 
             exportPathBrowse.Left = controlPanel.ClientRectangle.Width - exportPathBrowse.Width;
             exportPathBrowse.Top = exportPathLable.Bottom;
 
             exportFolderPath.Left = 0;
             exportFolderPath.Top = exportPathBrowse.Top;
-            exportFolderPath.Width = exportPathBrowse.Left - exportFolderPath.Left - Convert.ToInt32(MainForm.CONTROL_GAP_H);
+            exportFolderPath.Width = exportPathBrowse.Left - exportFolderPath.Left - MainForm.CONTROL_GAP_H;
 
             // export layers check boxes
             exportLayersBox.Left = 0;
-            exportLayersBox.Top = exportFolderPath.Bottom + 16;
+            exportLayersBox.Top = exportFolderPath.Bottom + CONTROL_GAP_V_LARGE;
             exportLayersBox.Width = controlPanel.ClientRectangle.Width - exportLayersBox.Left;
 
-            about.Top = 16;
+            about.Top = CONTROL_GAP_V_LARGE;
             about.Left = exportLayersBox.ClientSize.Width - about.Width - 5;
-            exportLayersBox.Height = about.Bottom + 5;
+            exportLayersBox.Height = about.Bottom + CONTROL_GAP_V_MEDIUM;
 
             // Centers the two stacked checkboxes, with their 2-pixel gap, inside the group box,
             // then shifts them down 5 pixels.
-            depthCheck.Top = (exportLayersBox.ClientSize.Height - depthCheck.Height - daysSinceDryCheck.Height - 2) / 2 + 5;
-            daysSinceDryCheck.Top = depthCheck.Bottom + 2;
+            depthCheck.Top = (exportLayersBox.ClientSize.Height - depthCheck.Height - daysSinceDryCheck.Height - CONTROL_GAP_V_SMALL) / 2 + 5;
+            daysSinceDryCheck.Top = depthCheck.Bottom + CONTROL_GAP_V_SMALL;
             // AutoSize is turned on before the widths are read, so maxWidth reflects the text
             // width that sets the horizontal centering.
             depthCheck.AutoSize = daysSinceDryCheck.AutoSize = true;
@@ -696,16 +696,16 @@ namespace DorviRa {
             daysSinceDryCheck.Left = depthCheck.Left = (about.Left - maxWidth) / 2 + 5;
 
             //quarters list
-            quartersLabel.Top = exportLayersBox.Bottom + 16;
-            quartersLabel.Height = Convert.ToInt32(MainForm.LABEL_HEIGHT);
+            quartersLabel.Top = exportLayersBox.Bottom + CONTROL_GAP_V_LARGE;
+            quartersLabel.Height = MainForm.LABEL_HEIGHT;
             quartersLabel.Width = controlPanel.ClientSize.Width - quartersLabel.Left;
 
-            quarters.Top = quartersLabel.Bottom + 2;
+            quarters.Top = quartersLabel.Bottom + CONTROL_GAP_V_SMALL;
             quarters.Height = 204;
             quarters.Width = controlPanel.ClientSize.Width - quarters.Left;
 
             // export button
-            export.Top = quarters.Bottom + 5;
+            export.Top = quarters.Bottom + CONTROL_GAP_V_MEDIUM;
             export.Left = (controlPanel.ClientRectangle.Width - export.Width) / 2;
 
             // Set the height of the control panel and center it on the form
