@@ -175,9 +175,7 @@ namespace JALTAVIK
             // and getMap then returns the first.
             for (int i = 0; i < dates1.Count; i++)
             {
-                Date d = dates1[i];
-                GeoMap map = ts1.getMap(d);
-                this.maps.Add(map);
+                this.maps.Add(ts1.getMap(dates1[i]));
             }
             for (int i = 0; i < dates2.Count; i++)
             {
